@@ -50,22 +50,22 @@ namespace PubAssist_FTP
 
         public void PlayCompletionSound()
         {
-            string soundFile = "";
+            Stream soundFile = null;
             if (Properties.Settings.Default.Sound == 0)
             {
-                soundFile = "Properties.Resources.snd_ding";
+                soundFile = Properties.Resources.snd_ding;
             }
             if (Properties.Settings.Default.Sound == 1)
             {
-                soundFile = "Properties.Resources.snd_done";
+                soundFile = Properties.Resources.snd_done;
             }
             if (Properties.Settings.Default.Sound == 2)
             {
-                soundFile = "Properties.Resources.snd_musicbox";
+                soundFile = Properties.Resources.snd_musicbox;
             }
             if (Properties.Settings.Default.Sound == 3)
             {
-                soundFile = "Properties.Resources.snd_twotone";
+                soundFile = Properties.Resources.snd_twotone;
             }
             System.Media.SoundPlayer player = new System.Media.SoundPlayer(soundFile);
             player.Play();
@@ -286,6 +286,8 @@ namespace PubAssist_FTP
                         // Also reached when EnvironmentSelected is neither value. Nothing is
                         // uploaded then, but the published message still shows.
                         ftp.Close();
+                        CorrectFilenames();
+                        PlayCompletionSound();
 
                         MessageBox.Show("Your files have been published.", "PubAssist FTP", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 
