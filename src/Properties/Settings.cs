@@ -3,14 +3,15 @@ using System.Configuration;
 namespace PubAssist_FTP.Properties
 {
     /// <summary>
-    /// The user's settings, read from the userSettings section of the program's .config.
+    /// The program's settings, chosen in the applicationSettings section of its .config (Mono
+    /// ignores the values that a .config gives in userSettings).
     /// </summary>
     internal sealed class Settings : ApplicationSettingsBase
     {
         public static Settings Default { get; } = (Settings)Synchronized(new Settings());
 
         /// <summary>Completion sound: 0 ding, 1 done, 2 musicbox, 3 twotone.</summary>
-        [UserScopedSetting]
+        [ApplicationScopedSetting]
         [DefaultSettingValue("0")]
         public int Sound
         {
