@@ -142,7 +142,8 @@ namespace PubAssist_FTP
                         StripStartString(s1);
                         // Rename reads the stripped name from Globals.newFtpFilename, so
                         // StripStartString must run first; its return value is not used here.
-                        ftp.Rename(s1, Globals.newFtpFilename);
+                        // The item may lie in a subfolder, so both names keep its path.
+                        ftp.Rename(s, s.Remove(s.Length - s1.Length) + Globals.newFtpFilename);
                     }
                 }
                 ftp.Close();
@@ -153,22 +154,36 @@ namespace PubAssist_FTP
         private void Ftp_Progress(object sender, ProgressEventArgs e)
         {
             // Progress is raised on the upload thread, and controls may only be touched on the UI
-            // thread, so the update is queued with BeginInvoke.
-            BeginInvoke(new MethodInvoker(() =>
+            // thread, so the update is queued with BeginInvoke. Once the form is closed,
+            // BeginInvoke throws; the update is dropped so the upload goes on.
+            try
             {
-                // The cast truncates, so 99.9 percent shows as 99.
-                progressBar1.Value = (int)e.Percentage;
-            }));
+                BeginInvoke(new MethodInvoker(() =>
+                {
+                    // The cast truncates, so 99.9 percent shows as 99.
+                    progressBar1.Value = (int)e.Percentage;
+                }));
+            }
+            catch (InvalidOperationException)
+            {
+            }
         }
 
         private void Log(string entry)
         {
             // BeginInvoke lets the upload thread log without blocking. Entries are queued and
-            // appear in the order they were posted.
-            BeginInvoke(new MethodInvoker(() =>
+            // appear in the order they were posted. Once the form is closed, BeginInvoke throws;
+            // the entry is dropped so the upload goes on.
+            try
             {
-                listBox1.Items.Add(entry);
-            }));
+                BeginInvoke(new MethodInvoker(() =>
+                {
+                    listBox1.Items.Add(entry);
+                }));
+            }
+            catch (InvalidOperationException)
+            {
+            }
         }
 
         private void PublishFTP_Load(object sender, EventArgs e)
@@ -235,8 +250,11 @@ namespace PubAssist_FTP
                             //Setup LocalSearchOptions
                             var parser = new LocalSearchOptions("*.*", true);
 
-                            //Create folder on FTP
-                            ftp.CreateFolder(Globals.SelectedProfileStagingFolder);
+                            //Create folder on FTP, unless an earlier publish made it
+                            if (!ftp.FolderExists(Globals.SelectedProfileStagingFolder))
+                            {
+                                ftp.CreateFolder(Globals.SelectedProfileStagingFolder);
+                            }
 
                             //Do upload
                             ftp.UploadFiles(Globals.SelectedProfileStagingFolder, Globals.SelectedProfileSourceFolder, parser);
@@ -267,8 +285,11 @@ namespace PubAssist_FTP
                             //Setup LocalSearchOptions
                             var parser = new LocalSearchOptions("*.*", true);
 
-                            //Create folder on FTP
-                            ftp.CreateFolder(Globals.SelectedProfileProdFolder);
+                            //Create folder on FTP, unless an earlier publish made it
+                            if (!ftp.FolderExists(Globals.SelectedProfileProdFolder))
+                            {
+                                ftp.CreateFolder(Globals.SelectedProfileProdFolder);
+                            }
 
                             //Do upload
                             ftp.UploadFiles(Globals.SelectedProfileProdFolder, Globals.SelectedProfileSourceFolder, parser);

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using FluentFTP;
+using FluentFTP.Exceptions;
 
 namespace Limilabs.FTP
 {
@@ -45,9 +46,19 @@ namespace Limilabs.FTP.Client
             _client.SetWorkingDirectory(folder);
         }
 
+        /// <summary>Sends MKD, which the server refuses when the folder already exists.</summary>
         public void CreateFolder(string folder)
         {
-            _client.CreateDirectory(folder);
+            FtpReply reply = _client.Execute("MKD " + folder);
+            if (!reply.Success)
+            {
+                throw new FtpCommandException(reply);
+            }
+        }
+
+        public bool FolderExists(string folder)
+        {
+            return _client.DirectoryExists(folder);
         }
 
         /// <summary>Uploads the local files matching the options into the remote folder, keeping
@@ -68,10 +79,10 @@ namespace Limilabs.FTP.Client
             OnProgress(100);
         }
 
-        /// <summary>The items of the current remote folder.</summary>
+        /// <summary>The items of the current remote folder and of all its subfolders.</summary>
         public List<RemoteSearchItem> Search(RemoteSearchOptions options)
         {
-            return _client.GetListing().Select(item => new RemoteSearchItem(item)).ToList();
+            return _client.GetListing("", FtpListOption.Recursive).Select(item => new RemoteSearchItem(item)).ToList();
         }
 
         public void Rename(string oldName, string newName)
