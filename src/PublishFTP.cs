@@ -265,9 +265,9 @@ namespace PubAssist_FTP
 
                             //Calculate elapsed time
                             TimeSpan diff = endTime.Subtract(startTime);
-                            // Minutes is only the minutes part, from 0 to 59, and hours are
-                            // dropped. Seconds are not padded, so 65 seconds logs as "1:5".
-                            Log("Time for completion (min:sec): " + diff.Minutes + ":" + diff.Seconds);
+                            // Minutes counts whole minutes, hours included. Seconds are not
+                            // padded, so 65 seconds logs as "1:5".
+                            Log("Time for completion (min:sec): " + (int)diff.TotalMinutes + ":" + diff.Seconds);
 
                         }
                         //PROD
@@ -300,7 +300,7 @@ namespace PubAssist_FTP
 
                             //Calculate elapsed time
                             TimeSpan diff = endTime.Subtract(startTime);
-                            Log("Time for completion (min:sec): " + diff.Minutes + ":" + diff.Seconds);
+                            Log("Time for completion (min:sec): " + (int)diff.TotalMinutes + ":" + diff.Seconds);
 
                         }
 
