@@ -133,17 +133,16 @@ namespace PubAssist_FTP
 
                 foreach (var item in ftp.Search(parser))
                 {
-                    string s = item.GetRemotePath(); //Get path & filename
-                    string s1 = item.FtpItem.Name; //Item Name (without path)
-                    bool isDir = item.IsFolder;
+                    string remotePath = item.GetRemotePath(); //Get path & filename
+                    string name = item.FtpItem.Name; //Item Name (without path)
 
-                    if (s1.StartsWith("FtpTrial-"))
+                    if (name.StartsWith("FtpTrial-"))
                     {
-                        StripStartString(s1);
+                        StripStartString(name);
                         // Rename reads the stripped name from Globals.newFtpFilename, so
                         // StripStartString must run first; its return value is not used here.
                         // The item may lie in a subfolder, so both names keep its path.
-                        ftp.Rename(s, s.Remove(s.Length - s1.Length) + Globals.newFtpFilename);
+                        ftp.Rename(remotePath, remotePath.Remove(remotePath.Length - name.Length) + Globals.newFtpFilename);
                     }
                 }
                 ftp.Close();

@@ -148,11 +148,9 @@ namespace Limilabs.FTP.Client
         {
             _path = item.FullName;
             FtpItem = new FtpItem { Name = item.Name };
-            IsFolder = item.Type == FtpObjectType.Directory;
         }
 
         public FtpItem FtpItem { get; }
-        public bool IsFolder { get; }
 
         public string GetRemotePath()
         {
