@@ -129,9 +129,9 @@ namespace PubAssist_FTP
                     ftp.ChangeFolder(Globals.SelectedProfileProdFolder);
                 }
 
-                var parser = new RemoteSearchOptions();
+                var searchOptions = new RemoteSearchOptions();
 
-                foreach (var item in ftp.Search(parser))
+                foreach (var item in ftp.Search(searchOptions))
                 {
                     string remotePath = item.GetRemotePath(); //Get path & filename
                     string name = item.FtpItem.Name; //Item Name (without path)
@@ -223,7 +223,7 @@ namespace PubAssist_FTP
             // The upload runs on its own thread so Load returns and the form can paint and show
             // progress. The thread is not a background thread, so closing the form does not stop
             // it.
-            var process = new System.Threading.Thread(() =>
+            var uploadThread = new System.Threading.Thread(() =>
             {
                 try
                 {
@@ -247,7 +247,7 @@ namespace PubAssist_FTP
                             Log("Process started: " + startTime);
 
                             //Setup LocalSearchOptions
-                            var parser = new LocalSearchOptions("*.*", true);
+                            var searchOptions = new LocalSearchOptions("*.*", true);
 
                             //Create folder on FTP, unless an earlier publish made it
                             if (!ftp.FolderExists(Globals.SelectedProfileStagingFolder))
@@ -256,7 +256,7 @@ namespace PubAssist_FTP
                             }
 
                             //Do upload
-                            ftp.UploadFiles(Globals.SelectedProfileStagingFolder, Globals.SelectedProfileSourceFolder, parser);
+                            ftp.UploadFiles(Globals.SelectedProfileStagingFolder, Globals.SelectedProfileSourceFolder, searchOptions);
 
                             //Get ending time of process
                             DateTime endTime = System.DateTime.Now;
@@ -282,7 +282,7 @@ namespace PubAssist_FTP
                             Log("Process started: " + startTime);
 
                             //Setup LocalSearchOptions
-                            var parser = new LocalSearchOptions("*.*", true);
+                            var searchOptions = new LocalSearchOptions("*.*", true);
 
                             //Create folder on FTP, unless an earlier publish made it
                             if (!ftp.FolderExists(Globals.SelectedProfileProdFolder))
@@ -291,7 +291,7 @@ namespace PubAssist_FTP
                             }
 
                             //Do upload
-                            ftp.UploadFiles(Globals.SelectedProfileProdFolder, Globals.SelectedProfileSourceFolder, parser);
+                            ftp.UploadFiles(Globals.SelectedProfileProdFolder, Globals.SelectedProfileSourceFolder, searchOptions);
 
                             //Get ending time of process
                             DateTime endTime = System.DateTime.Now;
@@ -322,7 +322,7 @@ namespace PubAssist_FTP
                 }
 
             });
-            process.Start();
+            uploadThread.Start();
         }
 
         protected override void Dispose(bool disposing)
