@@ -116,7 +116,7 @@ namespace PubAssist_FTP
             Log("Correcting filenames...");
 
             // The using block disconnects and disposes the client even when a rename throws.
-            using (Limilabs.FTP.Client.Ftp ftp = new Ftp())
+            using (Ftp ftp = new Ftp())
             {
                 ftp.ConnectSSL("cmsftp.example");
                 ftp.Login("<PRODUCTION_USER>", "<PRODUCTION_PASSWORD>");
@@ -227,7 +227,7 @@ namespace PubAssist_FTP
             {
                 try
                 {
-                    using (Limilabs.FTP.Client.Ftp ftp = new Limilabs.FTP.Client.Ftp())
+                    using (Ftp ftp = new Ftp())
                     {
 
                         Log(Globals.UploadingTo + Environment.NewLine);
